@@ -8,7 +8,7 @@ typedef unsigned long long u64;
 enum { NH = 8, NQ = 64, MAJOR = 1, MINOR = 0 };
 typedef struct { int id; unsigned char d[8]; uint dlc, flag, time; } frame;
 typedef struct { int freq; uint t1, t2, sjw, ns, sy; } bus;
-typedef struct { int open, on, line, res; uint driver, n, ov; bus b; frame q[NQ]; } handle;
+typedef struct { int open, on, line, res, *win; uint driver, notify, code[2], mask[2], n, ov; bus b; frame q[NQ]; } handle;
 static handle H[NH];
 static int inited;
 static int rates[] = { 1000000, 500000, 250000, 125000, 100000, 62500, 50000, 83333, 10000 };
@@ -23,11 +23,15 @@ static int make(frame *f, int id, void *m, uint dlc, uint flag) {
   *f = (frame){ id, {0}, dlc, flag, us() / 1000 }; memcpy(f->d, m, dlc); return 0;
 }
 static void queue(handle *c, frame *f) {
+  int x = !!(f->flag & 4);
+  if ((f->id ^ c->code[x]) & c->mask[x]) return;
   if (c->n == NQ) { c->ov++; return; }
   c->q[c->n++] = *f;
+  if (c->notify & 1 && c->win) *c->win = 32000;
 }
 static int send(handle *c, frame *f) {
   if (!c->on) return -8;
+  if (c->notify & 2 && c->win) *c->win = 32001;
   for (handle *o = H; c->driver > 1 && o < H + NH; o++) if (o != c && o->open && o->on) queue(o, f);
   return 0;
 }
@@ -100,4 +104,15 @@ int canReadSpecificSkip(int h, int id, void *m, uint *dlc, uint *fl, uint *t) {
   memmove(c->q, c->q + i, (c->n -= i) * sizeof *c->q); return take(c, 0, 0, m, dlc, fl, t);
 }
 int canReadSyncSpecific(int h, int id, uint ms) { C; return wait(c, &id, ms) < 0 ? -7 : 0; }
+int canAccept(int h, int envelope, uint flag) {
+  C; if (flag < 3 || flag > 6) return -1;
+  (flag & 1 ? c->code : c->mask)[flag > 4] = envelope; return 0;
+}
+int canReadStatus(int h, uint *flags) { C; *flags = (c->on ? 0x8 : 0x2) | (c->n ? 0x20 : 0) | (c->ov ? 0x400 : 0); return 0; }
+int canReadErrorCounters(int h, uint *tx, uint *rx, uint *ov) { C; *tx = *rx = 0; *ov = c->ov; return 0; }
 int canGetErrorText(int code, char *buf, uint size) { snprintf(buf, size, "%s", code <= 0 && code >= -32 && texts[-code] ? texts[-code] : "Unknown error"); return 0; }
+int canSetNotify(int h, int *win, uint flags) { C; c->win = win; c->notify = flags; return 0; }
+int canIoCtl(int h, uint func, void *buf, uint len) {
+  C; if (func == 8) *(uint *)buf = c->n; else if (func == 10) c->n = 0; else return -32;
+  return 0;
+}

@@ -80,4 +80,51 @@ public unsafe class ModuleTests
     Assert.Equal(0, canReadSpecificSkip(reader, 3, &data, &dlc, &flag, &time));
     Assert.Equal((0, 4, -2), (canReadWait(reader, &id, &data, &dlc, &flag, &time, 10), id, Read(reader)));
   }
+
+  [Fact]
+  public void FiltersWhatIsReceived()
+  {
+    canInitializeLibrary();
+    int writer = Open(0), reader = Open(1);
+    Assert.Equal(-1, canAccept(reader, 0, 7));
+    canAccept(reader, 0x100, 3);
+    canAccept(reader, 0x700, 4);
+    canAccept(reader, 0x10000, 5);
+    canAccept(reader, 0xF0000, 6);
+    foreach (int frame in new[] { 0x123, 0x223, 0x10423, 0x20423 }) Write(writer, frame, frame > 0x7FF ? 4u : 2u);
+    Assert.Equal((0x123, 0x10423, -2), (Read(reader), Read(reader), Read(reader)));
+  }
+
+  [Fact]
+  public void WatchesStatusAndErrors()
+  {
+    canInitializeLibrary();
+    int writer = Open(0), reader = Open(1);
+    uint status, tx, rx, overruns, level;
+    sbyte* text = stackalloc sbyte[8];
+    for (int frame = 0; frame <= 64; frame++) Write(writer, frame);
+    canReadStatus(reader, &status);
+    canReadErrorCounters(reader, &tx, &rx, &overruns);
+    canIoCtl(reader, 8, &level, 4);
+    Assert.Equal((0x428u, 1u, 64u), (status, overruns, level));
+    Assert.Equal((0, -2, -32), (canIoCtl(reader, 10, null, 0), Read(reader), canIoCtl(reader, 9, &level, 4)));
+    canGetErrorText(-4, text, 8);
+    Assert.Equal("Unknown", new string(text));
+  }
+
+  [Fact]
+  public void NotifiesAWindow()
+  {
+    canInitializeLibrary();
+    int writer = Open(0), reader = Open(1);
+    HWND__ received, sent;
+    canSetNotify(reader, &received, 1);
+    canSetNotify(writer, &sent, 2);
+    Write(writer, 1);
+    Assert.Equal((32000, 32001), (received.unused, sent.unused));
+    received.unused = 0;
+    canSetNotify(reader, &received, 0);
+    Write(writer, 2);
+    Assert.Equal(0, received.unused);
+  }
 }
