@@ -5,19 +5,30 @@
 #include <time.h>
 typedef unsigned int uint;
 typedef unsigned long long u64;
-enum { NH = 8, NQ = 64, MAJOR = 1, MINOR = 0 };
+enum { NH = 8, NQ = 64, NB = 8, NP = 16, MAJOR = 1, MINOR = 0 };
 typedef struct { int id; unsigned char d[8]; uint dlc, flag, time; } frame;
 typedef struct { int freq; uint t1, t2, sjw, ns, sy; } bus;
-typedef struct { int open, on, line, res, *win; uint driver, notify, code[2], mask[2], n, ov; bus b; frame q[NQ]; } handle;
+typedef struct { int type, on; uint flags, code, mask, period; u64 next; frame f; } objbuf;
+typedef struct { int open, on, line, res, *win; uint driver, notify, code[2], mask[2], n, ov; bus b; frame q[NQ]; objbuf ob[NB]; } handle;
+typedef struct { char name[32]; int ch; bus b; } param;
 static handle H[NH];
-static int inited;
+static param P[NP], K[NP];
+static int inited, np, nk;
 static int rates[] = { 1000000, 500000, 250000, 125000, 100000, 62500, 50000, 83333, 10000 };
 static char *texts[33] = { "No error", "Error in parameter", "No message", "Not found", [7] = "Timeout",
   "Library not initialized", "No more handles", "Invalid handle", [32] = "Not implemented" };
 
 static u64 us(void) { struct timespec t; clock_gettime(CLOCK_MONOTONIC, &t); return t.tv_sec * 1000000ULL + t.tv_nsec / 1000; }
-static handle *get(int h) { return (uint)h < NH && H[h].open ? H + h : 0; }
+static int send(handle *c, frame *f);
+static void tick(void) {
+  u64 t = us();
+  for (handle *c = H; c < H + NH; c++) for (objbuf *b = c->ob; c->open && b < c->ob + NB; b++)
+    for (; b->on && b->type == 2 && b->period && b->next <= t; b->next += b->period) send(c, &b->f);
+}
+static handle *get(int h) { tick(); return (uint)h < NH && H[h].open ? H + h : 0; }
 #define C handle *c = get(h); if (!c) return -10;
+#define B C; if ((uint)i >= NB || !c->ob[i].type) return -1; objbuf *b = c->ob + i;
+#define E(i) if ((uint)(i) >= (uint)np) return -1;
 static int make(frame *f, int id, void *m, uint dlc, uint flag) {
   if (dlc > 8) return -1;
   *f = (frame){ id, {0}, dlc, flag, us() / 1000 }; memcpy(f->d, m, dlc); return 0;
@@ -28,6 +39,8 @@ static void queue(handle *c, frame *f) {
   if (c->n == NQ) { c->ov++; return; }
   c->q[c->n++] = *f;
   if (c->notify & 1 && c->win) *c->win = 32000;
+  for (objbuf *b = c->ob; b < c->ob + NB; b++)
+    if (b->on && b->type == 1 && !((f->id ^ b->code) & b->mask) && (!(b->flags & 1) || f->flag & 1)) send(c, &b->f);
 }
 static int send(handle *c, frame *f) {
   if (!c->on) return -8;
@@ -38,7 +51,7 @@ static int send(handle *c, frame *f) {
 static int find(handle *c, int *id) { for (uint i = 0; i < c->n; i++) if (!id || c->q[i].id == *id) return i; return -1; }
 static int wait(handle *c, int *id, uint ms) {
   struct timespec t = { 0, 1000000 };
-  for (u64 end = us() + ms * 1000ULL;; nanosleep(&t, 0)) { int i = find(c, id); if (i >= 0 || us() >= end) return i; }
+  for (u64 end = us() + ms * 1000ULL;; tick(), nanosleep(&t, 0)) { int i = find(c, id); if (i >= 0 || us() >= end) return i; }
 }
 static int take(handle *c, int i, int *id, void *m, uint *dlc, uint *fl, uint *t) {
   if (i < 0) return -2;
@@ -47,8 +60,9 @@ static int take(handle *c, int i, int *id, void *m, uint *dlc, uint *fl, uint *t
   memcpy(m, f->d, f->dlc); *dlc = f->dlc; *fl = f->flag; *t = f->time;
   memmove(f, f + 1, (--c->n - i) * sizeof *f); return 0;
 }
+static int getbus(bus *b, int *freq, uint *t1, uint *t2, uint *sjw, uint *ns) { *freq = b->freq; *t1 = b->t1; *t2 = b->t2; *sjw = b->sjw; *ns = b->ns; return 0; }
 
-void canInitializeLibrary(void) { memset(H, 0, sizeof H); inited = 1; }
+void canInitializeLibrary(void) { memset(H, 0, sizeof H); memcpy(P, K, sizeof P); np = nk; inited = 1; }
 int canUnloadLibrary(void) { memset(H, 0, sizeof H); inited = 0; return 0; }
 unsigned short canGetVersion(void) { return MAJOR << 8 | MINOR; }
 uint canGetVersionEx(uint item) { return item < 2 ? canGetVersion() : item == 2 ? MAJOR << 16 | MINOR : 0; }
@@ -78,9 +92,7 @@ int canSetBusParams(int h, int freq, uint t1, uint t2, uint sjw, uint ns, uint s
   C; if (freq < 0 && canTranslateBaud(&freq, &t1, &t2, &sjw, &ns, &sy)) return -1;
   c->b = (bus){ freq, t1, t2, sjw, ns, sy }; return 0;
 }
-int canGetBusParams(int h, int *freq, uint *t1, uint *t2, uint *sjw, uint *ns, uint *sy) {
-  C; *freq = c->b.freq; *t1 = c->b.t1; *t2 = c->b.t2; *sjw = c->b.sjw; *ns = c->b.ns; *sy = c->b.sy; return 0;
-}
+int canGetBusParams(int h, int *freq, uint *t1, uint *t2, uint *sjw, uint *ns, uint *sy) { C; *sy = c->b.sy; return getbus(&c->b, freq, t1, t2, sjw, ns); }
 int canSetBusParamsC200(int h, unsigned char btr0, unsigned char btr1) {
   uint brp = (btr0 & 0x3F) + 1, t1 = (btr1 & 0x0F) + 1, t2 = ((btr1 >> 4) & 7) + 1;
   return canSetBusParams(h, 8000000 / (brp * (1 + t1 + t2)), t1, t2, (btr0 >> 6) + 1, btr1 & 0x80 ? 3 : 1, 0);
@@ -116,3 +128,29 @@ int canIoCtl(int h, uint func, void *buf, uint len) {
   C; if (func == 8) *(uint *)buf = c->n; else if (func == 10) c->n = 0; else return -32;
   return 0;
 }
+int canObjBufAllocate(int h, int type) {
+  C; if (type != 1 && type != 2) return -1;
+  for (int i = 0; i < NB; i++) if (!c->ob[i].type) { c->ob[i] = (objbuf){ .type = type }; return i; }
+  return -9;
+}
+int canObjBufFree(int h, int i) { B; b->type = 0; return 0; }
+int canObjBufFreeAll(int h) { C; memset(c->ob, 0, sizeof c->ob); return 0; }
+int canObjBufWrite(int h, int i, int id, void *m, uint dlc, uint flags) { B; return make(&b->f, id, m, dlc, flags); }
+int canObjBufSetFilter(int h, int i, uint code, uint mask) { B; b->code = code; b->mask = mask; return 0; }
+int canObjBufSetFlags(int h, int i, uint flags) { B; b->flags = flags; return 0; }
+int canObjBufSetPeriod(int h, int i, uint period) { B; b->period = period; b->next = us() + period; return 0; }
+int canObjBufEnable(int h, int i) { B; b->on = 1; b->next = us() + b->period; return 0; }
+int canObjBufDisable(int h, int i) { B; b->on = 0; return 0; }
+int canObjBufSendBurst(int h, int i, uint n) { B; int r = 0; while (n-- && !r) r = send(c, &b->f); return r; }
+int canParamGetCount(void) { return np; }
+int canParamCreateNewEntry(void) { if (np == NP) return -9; P[np] = (param){ 0 }; return np++; }
+int canParamDeleteEntry(int i) { E(i); memmove(P + i, P + i + 1, (--np - i) * sizeof *P); return 0; }
+int canParamSwapEntries(int i, int j) { E(i); E(j); param t = P[i]; P[i] = P[j]; P[j] = t; return 0; }
+int canParamGetName(int i, char *buf, int size) { E(i); snprintf(buf, size, "%s", P[i].name); return 0; }
+int canParamSetName(int i, char *name) { E(i); snprintf(P[i].name, sizeof P[i].name, "%s", name); return 0; }
+int canParamFindByName(char *name) { for (int i = 0; i < np; i++) if (!strcmp(P[i].name, name)) return i; return -3; }
+int canParamGetChannelNumber(int i) { E(i); return P[i].ch; }
+int canParamSetChannelNumber(int i, int ch) { E(i); P[i].ch = ch; return 0; }
+int canParamGetBusParams(int i, int *freq, uint *t1, uint *t2, uint *sjw, uint *ns) { E(i); return getbus(&P[i].b, freq, t1, t2, sjw, ns); }
+int canParamSetBusParams(int i, int freq, uint t1, uint t2, uint sjw, uint ns) { E(i); P[i].b = (bus){ freq, t1, t2, sjw, ns }; return 0; }
+int canParamCommitChanges(void) { memcpy(K, P, sizeof P); nk = np; return 0; }

@@ -127,4 +127,41 @@ public unsafe class ModuleTests
     Write(writer, 2);
     Assert.Equal(0, received.unused);
   }
+
+  [Fact]
+  public void RunsObjectBuffers()
+  {
+    canInitializeLibrary();
+    int host = Open(0), peer = Open(1), reply = canObjBufAllocate(host, 1), periodic = canObjBufAllocate(host, 2);
+    canObjBufWrite(host, reply, 0x300, &host, 1, 2);
+    canObjBufSetFilter(host, reply, 0x10, 0x7FF);
+    canObjBufSetFlags(host, reply, 1);
+    canObjBufEnable(host, reply);
+    Assert.Equal((0, 0, -2, 0, 0x300), (Write(peer, 0x10), Write(peer, 0x11, 3), Read(peer), Write(peer, 0x10, 3), Read(peer)));
+    Assert.Equal((0, 0x300, 0x300, -2), (canObjBufSendBurst(host, reply, 2), Read(peer), Read(peer), Read(peer)));
+    canObjBufWrite(host, periodic, 0x400, &host, 1, 2);
+    canObjBufSetPeriod(host, periodic, 5000);
+    canObjBufEnable(host, periodic);
+    Assert.Equal((0, -1, -1), (canReadSyncSpecific(peer, 0x400, 100), canObjBufAllocate(host, 3), canObjBufEnable(host, 7)));
+  }
+
+  [Fact]
+  public void KeepsTheParameterTable()
+  {
+    canInitializeLibrary();
+    int first = canParamCreateNewEntry(), second = canParamCreateNewEntry();
+    fixed (byte* motor = "motor\0"u8, brake = "brake\0"u8)
+    {
+      canParamSetName(first, (sbyte*)motor);
+      canParamSetName(second, (sbyte*)brake);
+      canParamSwapEntries(first, second);
+      Assert.Equal(first, canParamFindByName((sbyte*)brake));
+      Assert.Equal((0, -3), (canParamDeleteEntry(first), canParamFindByName((sbyte*)brake)));
+      canParamCommitChanges();
+      canParamCreateNewEntry();
+      canUnloadLibrary();
+      canInitializeLibrary();
+      Assert.Equal((second, first), (canParamGetCount(), canParamFindByName((sbyte*)motor)));
+    }
+  }
 }
